@@ -6,9 +6,8 @@ namespace TimeSummit.Utilities
     {
         public bool IsTimeSummitConnectConnection()
         {
-            // Any connection string containing ".net", compared case-sensitively, counts as
-            // hosted.
-            return Connections.CurrentConnection.Contains(".net");
+            // Any connection string containing ".net", in any case, counts as hosted.
+            return Connections.CurrentConnection.IndexOf(".net", System.StringComparison.OrdinalIgnoreCase) >= 0;
         }
     }
 }

@@ -103,9 +103,7 @@ namespace TimeSummit.Utilities
 					if ( index != -1 )
 					{
 						index += 4;
-						// Length comes from the trimmed argument but Substring works on the
-						// untrimmed one.
-						ret = arg.Substring(index, arg.Trim().Length - index).Replace("\"", "").Trim();
+						ret = arg.Trim().Substring(index, arg.Trim().Length - index).Replace("\"", "").Trim();
 						break;
 					}
 				}
@@ -401,7 +399,7 @@ namespace TimeSummit.Utilities
 			bool retVal = true;
 			// Only the last four characters are matched, upper-cased, so "x.bak" and "X.BAK" both
 			// open Restore. "CKUP" matches any key ending in "backup", whatever its case. Keys
-			// shorter than four characters fall through to the menu switch.
+			// that match no suffix open Home.
 			switch ( StringManipulation.Right(key,4).ToUpper() )
 			{
 				// backup
@@ -431,9 +429,8 @@ namespace TimeSummit.Utilities
 		#region SwitchScreen
 		private void SwitchScreen(string key)
 		{
-			// Menu keys and file arguments share this path. A menu key ending in one of the
-			// suffixes above would be taken as a file argument.
-			if ( !ProcessCommandLine(key) )
+			// Menu keys and file arguments share this path: a key is looked up among the menu
+			// keys first, and only a key that is none of them is taken as a file argument.
 			{
 				switch ( key )
 				{
@@ -446,7 +443,6 @@ namespace TimeSummit.Utilities
 					case "Misc":
 					case "Advanced":
 					case "Mobile":
-					case "Legacy":
 						ChangePage(key);
 						break;
 					case "Connection":
@@ -495,11 +491,12 @@ namespace TimeSummit.Utilities
 						break;
 					// logs
 					case "DirLogs":
-						LaunchApp("Explorer", Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\ExakTime\\Logs\\");
+						LaunchApp("Explorer", Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "ExakTime", "Logs"));
 						break;
-					// home
+					// file argument, else home
 					default:
-						ChangePage("Home");
+						if ( !ProcessCommandLine(key) )
+							ChangePage("Home");
 						break;
 				}
 			}
@@ -554,14 +551,17 @@ namespace TimeSummit.Utilities
 
 			if ( _page != page )
 			{
-				// Leaving the Connection page reads its connection string before the prompt.
-				// Answering Cancel is treated like No, and navigation still goes on.
+				// Leaving the Connection page reads its connection string after the prompt.
+				// Answering Cancel stays on the page.
 				if ( control  != null && control.GetType() == typeof(Connection) )
 				{
 					var conn = (Connection) control;
+					var answer = conn.CanSave ? MessageBox.Show( "Do you want to save changes?", "Connection Settings", MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question ) : DialogResult.No;
+					if (answer == DialogResult.Cancel)
+						return false;
 					_connection = conn.ConnectionString;
 
-					if (conn.CanSave && MessageBox.Show( "Do you want to save changes?", "Connection Settings", MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question ) == DialogResult.Yes)
+					if (answer == DialogResult.Yes)
 							conn.Save();
 				}
 
