@@ -1,0 +1,7 @@
+namespace dotTime.EntityFramework.Entities
+{
+    public class Company
+    {
+        public string Name { get; set; }
+    }
+}
