@@ -10,6 +10,7 @@ namespace TimeSummit.AddIn.TimeSummitSynch
         {
             Text = title;
             StartPosition = FormStartPosition.CenterParent;
+            ClientSize = new System.Drawing.Size(320, 120);
             var ok = new Button { Text = "OK", DialogResult = DialogResult.OK, Dock = DockStyle.Bottom };
             Controls.Add(new Label { Dock = DockStyle.Fill, Padding = new Padding(12), Text = title + " belongs to the JobClock synchronisation add-in, which drives JobClock devices. Neither is installed here." });
             Controls.Add(ok);

@@ -70,10 +70,10 @@ namespace Janus.Windows.ExplorerBar
         {
             foreach (var group in Groups.Where(g => g.Visible))
             {
-                Controls.Add(new Label { Text = group.Text, Font = new Font(Font, FontStyle.Bold), AutoSize = true, Margin = new Padding(6, 12, 3, 3) });
+                Controls.Add(new Label { Text = group.Text, Font = new Font(Font, FontStyle.Bold), AutoSize = true, Margin = new Padding(6, 8, 3, 2) });
                 foreach (var item in group.Items.Where(i => i.Visible))
                 {
-                    var button = new Button { Name = item.Key, Text = item.Text, FlatStyle = FlatStyle.Flat, Width = 190, Height = 26, TextAlign = ContentAlignment.MiddleLeft, TextImageRelation = TextImageRelation.ImageBeforeText };
+                    var button = new Button { Name = item.Key, Text = item.Text, FlatStyle = FlatStyle.Flat, Width = 190, Height = 22, Margin = new Padding(3, 1, 3, 1), TextAlign = ContentAlignment.MiddleLeft, TextImageRelation = TextImageRelation.ImageBeforeText };
                     button.FlatAppearance.BorderSize = 0;
                     button.Image = item.Image ?? item.Icon?.ToBitmap();
                     button.Click += (sender, e) => ItemClick?.Invoke(this, new ItemEventArgs(item));
