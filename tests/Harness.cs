@@ -23,9 +23,23 @@ namespace Tests
         internal static readonly string Dir = AppDomain.CurrentDomain.BaseDirectory;
         internal static readonly Action<Form> Accept = form => ((Button)form.AcceptButton).PerformClick();
 
+        internal static readonly string LogFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "ExakTime", "Logs", "TimeSummit Utilities.log");
+
         static Harness()
         {
             typeof(MainForm).GetMethod("AddDependencyModules", Any).Invoke(null, null);
+            dotTime.Logging.Log.ConfigureLogName("TimeSummit Utilities");
+        }
+
+        internal static string NewLogLines(Action run)
+        {
+            var length = File.Exists(LogFile) ? new FileInfo(LogFile).Length : 0;
+            run();
+            using (var stream = new FileStream(LogFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            {
+                stream.Position = length;
+                return new StreamReader(stream).ReadToEnd();
+            }
         }
 
         /// <summary>

@@ -12,8 +12,6 @@ namespace Tests
 {
     public class StartTests
     {
-        private static readonly string LogFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "ExakTime", "Logs", "TimeSummit Utilities.log");
-
         /// <summary>
         /// Runs the built program in an app domain of its own, where it is the entry assembly: sends
         /// feedback when asked for it, notes the window's title, page and menu, and closes it.
@@ -54,22 +52,11 @@ namespace Tests
             };
         }
 
-        private static string NewLogLines(Action run)
-        {
-            var length = File.Exists(LogFile) ? new FileInfo(LogFile).Length : 0;
-            run();
-            using (var stream = new FileStream(LogFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
-            {
-                stream.Position = length;
-                return new StreamReader(stream).ReadToEnd();
-            }
-        }
-
         [Fact]
         public void StartWritesTheLogHeaderMakesTheSettingsAndOpensHomeWithTheVisibleMenu()
         {
             string[] shown = null;
-            var log = NewLogLines(() => shown = RunProgram(null));
+            var log = Harness.NewLogLines(() => shown = RunProgram(null));
 
             Assert.Matches(@"TimeSummit Version 1\.0\.0 revision0 on \S+ \([\d.]*\), started", log);
             Assert.True(File.Exists(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "MitaTo", "TimeSummit", "Settings.xml")));
@@ -80,7 +67,7 @@ namespace Tests
         [Fact]
         public void SendFeedbackWritesItToTheLogWithApplicationAndVersion()
         {
-            var log = NewLogLines(() => RunProgram(null, "SendFB"));
+            var log = Harness.NewLogLines(() => RunProgram(null, "SendFB"));
 
             Assert.Contains("Feedback on TimeSummit (TimeSummit) 1.0.0.0: Works well", log);
         }
@@ -144,7 +131,7 @@ namespace Tests
             {
                 Environment.SetEnvironmentVariable("PATH", path);
             }
-            Assert.Equal(new[] { ApplicationSettings.CommonPath, ApplicationSettings.UserPath, Path.GetDirectoryName(LogFile) }.OrderBy(p => p), File.ReadAllLines(opened).OrderBy(p => p));
+            Assert.Equal(new[] { ApplicationSettings.CommonPath, ApplicationSettings.UserPath, Path.GetDirectoryName(Harness.LogFile) }.OrderBy(p => p), File.ReadAllLines(opened).OrderBy(p => p));
         }
 
         [Fact]
