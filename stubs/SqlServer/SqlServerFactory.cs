@@ -24,20 +24,20 @@ namespace Stubs.SqlServer
     {
         private DbConnection _inner;
         private string _database;
+        private string _folder;
 
         public override string ConnectionString { get; set; }
         public override string Database => _database;
-        public override string DataSource { get; } = string.Empty;
+        public override string DataSource => _folder;
         public override string ServerVersion => "SQLite " + _inner?.ServerVersion;
         public override ConnectionState State => _inner?.State ?? ConnectionState.Closed;
-        internal string Folder { get; private set; }
 
         public override void Open()
         {
             var builder = new DbConnectionStringBuilder { ConnectionString = ConnectionString };
-            Folder = builder.TryGetValue("Data Source", out var folder) ? folder.ToString() : string.Empty;
-            if (!Directory.Exists(Folder))
-                throw new IOException("A network-related error occurred: the server '" + Folder + "' was not found.");
+            _folder = builder.TryGetValue("Data Source", out var folder) ? folder.ToString() : string.Empty;
+            if (!Directory.Exists(_folder))
+                throw new IOException("A network-related error occurred: the server '" + _folder + "' was not found.");
             builder.TryGetValue("Initial Catalog", out var database);
             ChangeDatabase(string.IsNullOrEmpty(database as string) ? "master" : (string)database);
         }
@@ -51,7 +51,7 @@ namespace Stubs.SqlServer
             _database = databaseName;
         }
 
-        internal string FileOf(string databaseName) => Path.Combine(Folder, databaseName + ".mdf");
+        internal string FileOf(string databaseName) => Path.Combine(_folder, databaseName + ".mdf");
 
         public override void Close()
         {
@@ -118,7 +118,7 @@ namespace Stubs.SqlServer
                 File.Copy(Value(m.Groups[2].Value), _connection.FileOf(Unquote(m.Groups[1].Value)), true);
             else if ((m = Regex.Match(sql, @"^(?:EXEC\s+)?sp_detach_db\s+@dbname\s*=\s*(@\w+)", Options)).Success)
             {
-                var detached = Path.Combine(_connection.Folder, "Detached", Value(m.Groups[1].Value) + ".mdf");
+                var detached = Path.Combine(_connection.DataSource, "Detached", Value(m.Groups[1].Value) + ".mdf");
                 Directory.CreateDirectory(Path.GetDirectoryName(detached));
                 File.Delete(detached);
                 File.Move(_connection.FileOf(Value(m.Groups[1].Value)), detached);
