@@ -34,12 +34,12 @@ namespace dotTime.UI.Utilities
         /// Asks for the SQL login, runs the SQL on the server with the values given as name,
         /// value pairs, and says whether it worked.
         /// </summary>
-        protected bool Run(string caption, string sql, params object[] parameters)
+        protected void Run(string caption, string sql, params object[] parameters)
         {
             using (var dialog = new SQLLogin())
             {
                 if (dialog.Login() != DialogResult.OK)
-                    return false;
+                    return;
             }
             try
             {
@@ -52,13 +52,11 @@ namespace dotTime.UI.Utilities
                     security.Execute(sql);
                 }
                 MessageBox.Show(ParentForm, caption + " has completed successfully.", caption, MessageBoxButtons.OK, MessageBoxIcon.Information);
-                return true;
             }
             catch (Exception ex)
             {
                 Log.Error(ex.Message, ex);
                 MessageBox.Show(ParentForm, "There was an error: " + caption + "\r\n\r\n" + ex.Message, caption, MessageBoxButtons.OK, MessageBoxIcon.Error);
-                return false;
             }
             finally
             {
