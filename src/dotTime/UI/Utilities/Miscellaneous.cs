@@ -218,9 +218,10 @@ namespace dotTime.UI.Utilities
 
             try
             {
-                // OpenSubKey returns null when the key is missing, so the chained call throws and
+                // OpenSubKey returns null when the key is missing, so GetValue throws and
                 // the catch below ends loading without an error.
-                strVersion = Registry.LocalMachine.OpenSubKey("Software\\MitaTo\\" + @"\Conduit 1.0").GetValue("dotTimeMode", "Y").ToString().Trim().ToUpper();
+                using (RegistryKey regKey = Registry.LocalMachine.OpenSubKey("Software\\MitaTo\\" + @"\Conduit 1.0"))
+                    strVersion = regKey.GetValue("dotTimeMode", "Y").ToString().Trim().ToUpper();
             }
             catch
             {
