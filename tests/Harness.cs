@@ -55,14 +55,19 @@ namespace Tests
             Initialize.CreateXML(ApplicationSettings.ApplicationDataPath);
             var server = Path.Combine(Path.GetTempPath(), name, folder);
             Directory.CreateDirectory(server);
-            Settings.Server = server;
-            Settings.Save();
-            Connections.ResetCurrentConnection();
+            MoveServer(server);
             UserContext.LoggedInUser = Guid.Empty;
             if (update)
                 using (var script = new StreamReader(typeof(MainForm).Assembly.GetManifestResourceStream("UpdateDatabase.sql")))
                     Execute("USE [TimeSummit]\r\nGO\r\n" + script.ReadToEnd());
             return server;
+        }
+
+        internal static void MoveServer(string server)
+        {
+            Settings.Server = server;
+            Settings.Save();
+            Connections.ResetCurrentConnection();
         }
 
         internal static void Execute(string sql)

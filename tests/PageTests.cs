@@ -16,13 +16,6 @@ namespace Tests
 
         private static string Text(MainForm form, string field) => form.Page().Field<Control>(field).Text;
 
-        private static void MoveServer(string server)
-        {
-            Settings.Server = server;
-            Settings.Save();
-            Connections.ResetCurrentConnection();
-        }
-
         [Fact]
         public void DatabaseSettingsAreSavedForTheNextConnection()
         {
@@ -222,7 +215,7 @@ namespace Tests
         public void HomeWarnsWhileTheDatabaseCanNotBeReachedAndAdminLoginSetsItAndBackupsMessageAgain()
         {
             var server = Harness.NewServer();
-            MoveServer(server + "-later");
+            Harness.MoveServer(server + "-later");
             using (var dialogs = new Dialogs(DialogResult.Cancel, Harness.Accept, Harness.Accept))
             using (var form = Harness.Start("AdminCS"))
             {

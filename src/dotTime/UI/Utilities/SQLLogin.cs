@@ -40,9 +40,7 @@ namespace dotTime.UI.Utilities
         {
             try
             {
-                using (new SMO.Security(Connections.Application, Connections.Server, rbWindows.Checked, txtUserID.Text, txtPassword.Text, string.Empty))
-                {
-                }
+                new SMO.Security(Connections.Application, Connections.Server, rbWindows.Checked, txtUserID.Text, txtPassword.Text, string.Empty).Dispose();
             }
             catch (Exception ex)
             {
