@@ -357,7 +357,7 @@ namespace TimeSummit.Utilities
             Log.Error(e.Exception.Message + "\r\n\r\n" + e.Exception.StackTrace, e.Exception);
 			Log.Flush();
 
-			DisplayUnhandledExpectionReport(e.Exception);
+			DisplayUnhandledExceptionReport(e.Exception);
 
 			Application.Exit();
 		}
@@ -371,7 +371,7 @@ namespace TimeSummit.Utilities
             Log.Error(exception.Message + "\r\n\r\n" + exception.StackTrace, exception);
 			Log.Flush();
 
-			DisplayUnhandledExpectionReport(exception);
+			DisplayUnhandledExceptionReport(exception);
 
 			Application.Exit();
 		}
@@ -379,7 +379,7 @@ namespace TimeSummit.Utilities
 		/// <summary>
 		/// Display an unhandled exception dialog box.
 		/// </summary>
-		private static void DisplayUnhandledExpectionReport(Exception ex)
+		private static void DisplayUnhandledExceptionReport(Exception ex)
 		{
 			UnhandledException.Report(dotTime.Resources.Resource.GetIcon(dotTime.Resources.Icons.Icon.NetBikiniBarchart32X32), "TimeSummit Utilities", "TimeSummit", System.Reflection.Assembly.GetEntryAssembly().GetName().Version.ToString(), ex);
 		}
