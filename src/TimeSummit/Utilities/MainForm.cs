@@ -42,7 +42,7 @@ namespace TimeSummit.Utilities
 
 			// The feedback icon is looked up by group index 4. Reordering the groups in
 			// InitializeComponent breaks this lookup.
-			_explorerBarMenu.Groups[4].Items["SendFB"].Icon = (System.Drawing.Icon)dotTime.Resources.Resource.GetIcon(dotTime.Resources.Icons.Icon.ModFeedback16x16, dotTime.Resources.IconSizes.Size16);
+			_explorerBarMenu.Groups[4].Items["SendFB"].Icon = dotTime.Resources.Resource.GetIcon(dotTime.Resources.Icons.Icon.ModFeedback16x16, dotTime.Resources.IconSizes.Size16);
 		}
 		private static void AddDependencyModules()
 		{
