@@ -332,7 +332,7 @@ namespace TimeSummit.Utilities
         {
             var ver = System.Reflection.Assembly.GetEntryAssembly().GetName().Version;
             var version = $"Version {ver.Major}.{ver.Minor}.{ver.Build} revision{ver.Revision}";
-            string functionSet = "", machineName = Dns.GetHostName();
+            string address = "", machineName = Dns.GetHostName();
 
             // Picks the first address without ':', which is the first IPv4 address. If there is
             // none, an empty string is passed to the logger.
@@ -340,11 +340,11 @@ namespace TimeSummit.Utilities
             {
                 if (!Dns.GetHostEntry(machineName).AddressList[i].ToString().Contains(":"))
                 {
-                    functionSet = Dns.GetHostEntry(machineName).AddressList[i].ToString();
+                    address = Dns.GetHostEntry(machineName).AddressList[i].ToString();
                     break;
                 }
             }
-            Log.Init("", ApplicationSettings.ApplicationName, version, functionSet);
+            Log.Init("", ApplicationSettings.ApplicationName, version, address);
         }
 
 		/// <summary>
@@ -650,11 +650,11 @@ namespace TimeSummit.Utilities
 				// connection test, which may block for its timeout.
 				Application.DoEvents();
 
-				var doIt = Connections.ValidConnection(10);
+				var validConnection = Connections.ValidConnection(10);
 				// The login is required only when the connection is valid, Enterprise security is
 				// enabled and at least one administrator exists. Otherwise the form opens without
 				// a login.
-				if (doIt && Enterprise.Enabled &&
+				if (validConnection && Enterprise.Enabled &&
 					Enterprise.CheckAdministratorsExist(dotTime.Security.SecurityGUIDs.TimeSummit_AppSecID, dotTime.Security.SecurityRole.TimeSummit_AdministratorRoleGuid))
 				{
 					using (var loginForm = new Login(dotTime.Security.SecurityGUIDs.TimeSummit_AppSecID, false))
