@@ -431,74 +431,72 @@ namespace TimeSummit.Utilities
 		{
 			// Menu keys and file arguments share this path: a key is looked up among the menu
 			// keys first, and only a key that is none of them is taken as a file argument.
+			switch ( key )
 			{
-				switch ( key )
-				{
-					case "Home":
-					case "DBBackup":
-					case "DBRestore":
-					case "SQLScript":
-					case "DBUpdate":
-					case "DBDetachAttach":
-					case "Misc":
-					case "Advanced":
-					case "Mobile":
-						ChangePage(key);
-						break;
-					case "Connection":
-						ChangePage(key);
-						break;
-					case "AdminCS":
-						// After a successful SQL login, only the Home and Backup pages are told to
-						// refresh. Other pages keep what they are showing.
-						using ( var login = new SQLLogin() )
+				case "Home":
+				case "DBBackup":
+				case "DBRestore":
+				case "SQLScript":
+				case "DBUpdate":
+				case "DBDetachAttach":
+				case "Misc":
+				case "Advanced":
+				case "Mobile":
+					ChangePage(key);
+					break;
+				case "Connection":
+					ChangePage(key);
+					break;
+				case "AdminCS":
+					// After a successful SQL login, only the Home and Backup pages are told to
+					// refresh. Other pages keep what they are showing.
+					using ( var login = new SQLLogin() )
+					{
+						if ( login.ShowDialog() == DialogResult.OK )
 						{
-							if ( login.ShowDialog() == DialogResult.OK )
+							switch ( _page )
 							{
-								switch ( _page )
-								{
-									case "Home":
-										((Home) _control).SetWarning();
-										break;
-									case "DBBackup":
-										((BackupDatabase) _control).SetBackupMessage();
-										break;
-								}
+								case "Home":
+									((Home) _control).SetWarning();
+									break;
+								case "DBBackup":
+									((BackupDatabase) _control).SetBackupMessage();
+									break;
 							}
 						}
-						break;
-					// feedback
-					case "SendFB":
-						Feedback.Report(Icon, ApplicationSettings.ApplicationName, ApplicationSettings.ApplicationName, System.Reflection.Assembly.GetEntryAssembly().GetName().Version.ToString());
-						break;
-					// network
-					case "DBNetwork":
-						// A pointer size of 8 means a 64-bit process, and then the console is
-						// looked for under SysWOW64. A 32-bit process looks under system32.
-						var ptrSize = Marshal.SizeOf(typeof (IntPtr));
-						if (ptrSize == 8)
-						    StartSqlTool("SQLServerManager.msc", "C:\\Windows\\SysWOW64", "SQL Server Configuration Manager");
-						else
-						    StartSqlTool("SQLServerManager.msc", "C:\\Windows\\system32", "SQL Server Configuration Manager");
-						break;
-					// all users
-					case "DirAllUsers":
-						LaunchApp("Explorer", ApplicationSettings.CommonPath);
-						break;
-					// personal
-					case "DirPersonal":
-						LaunchApp("Explorer", ApplicationSettings.UserPath);
-						break;
-					// logs
-					case "DirLogs":
-						LaunchApp("Explorer", Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "ExakTime", "Logs"));
-						break;
-					// file argument, else home
-					default:
-						if ( !ProcessCommandLine(key) )
-							ChangePage("Home");
-						break;
-				}
+					}
+					break;
+				// feedback
+				case "SendFB":
+					Feedback.Report(Icon, ApplicationSettings.ApplicationName, ApplicationSettings.ApplicationName, System.Reflection.Assembly.GetEntryAssembly().GetName().Version.ToString());
+					break;
+				// network
+				case "DBNetwork":
+					// A pointer size of 8 means a 64-bit process, and then the console is
+					// looked for under SysWOW64. A 32-bit process looks under system32.
+					var ptrSize = Marshal.SizeOf(typeof (IntPtr));
+					if (ptrSize == 8)
+					    StartSqlTool("SQLServerManager.msc", "C:\\Windows\\SysWOW64", "SQL Server Configuration Manager");
+					else
+					    StartSqlTool("SQLServerManager.msc", "C:\\Windows\\system32", "SQL Server Configuration Manager");
+					break;
+				// all users
+				case "DirAllUsers":
+					LaunchApp("Explorer", ApplicationSettings.CommonPath);
+					break;
+				// personal
+				case "DirPersonal":
+					LaunchApp("Explorer", ApplicationSettings.UserPath);
+					break;
+				// logs
+				case "DirLogs":
+					LaunchApp("Explorer", Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "ExakTime", "Logs"));
+					break;
+				// file argument, else home
+				default:
+					if ( !ProcessCommandLine(key) )
+						ChangePage("Home");
+					break;
 			}
 		}
 		#endregion
