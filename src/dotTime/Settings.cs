@@ -8,8 +8,7 @@ namespace dotTime
 {
     /// <summary>
     /// The static members are the connection settings in Settings.xml of the application data
-    /// folder; an instance reads and writes the synchronisation state in the database's
-    /// tb_Settings row.
+    /// folder; an instance writes the synchronisation state in the database's tb_Settings row.
     /// </summary>
     public class Settings : IDisposable
     {
@@ -44,13 +43,11 @@ namespace dotTime
 
         public int SyncComplete
         {
-            get => Convert.ToInt32(Connections.Query(_connection, "SELECT SyncComplete FROM tb_Settings").Rows[0][0]);
             set => Connections.Query(_connection, "UPDATE tb_Settings SET SyncComplete = @p0", value);
         }
 
         public int SyncRunning
         {
-            get => Convert.ToInt32(Connections.Query(_connection, "SELECT SyncRunning FROM tb_Settings").Rows[0][0]);
             set => Connections.Query(_connection, "UPDATE tb_Settings SET SyncRunning = @p0", value);
         }
 

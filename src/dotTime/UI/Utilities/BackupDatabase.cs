@@ -17,7 +17,7 @@ namespace dotTime.UI.Utilities
             lblMessage = this.AddLabel(string.Empty, 18, 70, 480, 60);
             txtFile = this.AddField("Backup file:", 140, 18, 360);
             txtFile.Text = Path.Combine(ApplicationSettings.CommonPath, Settings.Database + ".bak");
-            this.AddButton("Backup", 370, 180, (sender, e) => Run("Backup Database", "BACKUP DATABASE " + QuoteName(Settings.Database) + " TO DISK = @file WITH INIT", "@file", txtFile.Text));
+            this.AddButton("Backup", 370, 180, (sender, e) => Run("Backup Database", "BACKUP DATABASE " + Miscellaneous.QuoteName(Settings.Database) + " TO DISK = @file WITH INIT", "@file", txtFile.Text));
             if (showMessage)
                 SetBackupMessage();
         }

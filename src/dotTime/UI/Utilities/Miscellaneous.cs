@@ -353,7 +353,7 @@ namespace dotTime.UI.Utilities
         /// </summary>
         /// <param name="name">The database name.</param>
         /// <returns>The bracketed name.</returns>
-        private static string QuoteName(string name)
+        internal static string QuoteName(string name)
         {
             // Doubling ']' stops a name from closing the bracket early. For example, a]b becomes
             // [a]]b], and null becomes [].

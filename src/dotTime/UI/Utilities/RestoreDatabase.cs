@@ -29,7 +29,7 @@ namespace dotTime.UI.Utilities
         private void btnRestore_Click(object sender, EventArgs e)
         {
             if (MessageBox.Show(ParentForm, "This will replace the database " + Settings.Database + " on server " + Connections.Server + " with " + txtFile.Text + ".\r\n\r\nAre you sure you want to restore it?", "Restore Database", MessageBoxButtons.YesNo, MessageBoxIcon.Warning) == DialogResult.Yes)
-                Run("Restore Database", "RESTORE DATABASE " + QuoteName(Settings.Database) + " FROM DISK = @file WITH REPLACE", "@file", txtFile.Text);
+                Run("Restore Database", "RESTORE DATABASE " + Miscellaneous.QuoteName(Settings.Database) + " FROM DISK = @file WITH REPLACE", "@file", txtFile.Text);
         }
     }
 }

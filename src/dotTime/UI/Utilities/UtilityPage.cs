@@ -23,12 +23,7 @@ namespace dotTime.UI.Utilities
         /// <summary>
         /// "USE [database]" and GO, for a script that runs in the program's database.
         /// </summary>
-        protected static string UseDatabase => "USE " + QuoteName(Settings.Database) + "\r\nGO\r\n";
-
-        protected static string QuoteName(string name)
-        {
-            return "[" + (name ?? string.Empty).Replace("]", "]]") + "]";
-        }
+        protected static string UseDatabase => "USE " + Miscellaneous.QuoteName(Settings.Database) + "\r\nGO\r\n";
 
         /// <summary>
         /// Asks for the SQL login, runs the SQL on the server with the values given as name,
